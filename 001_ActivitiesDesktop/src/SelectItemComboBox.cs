@@ -1,5 +1,4 @@
 using BR.Core.Attributes;
-using BR.Core.Util.Traces;
 using BR.Remote;
 using Activities.Desktop.Core;
 using System;

@@ -42,8 +42,8 @@ namespace Activities.Desktop
             while (DateTime.Now.Subtract(startTime) <= timeout)
             {
                 // A new ElementExist is created on every pass, so each check searches fresh. Its
-                // own search time is set to Timeout, so a single pass can last far longer than
-                // Timeout. For example, Timeout 30 allows one check of up to 30 seconds.
+                // own search time is set to Timeout, which it reads as milliseconds. For example,
+                // Timeout 30 lets one check search for up to 30 milliseconds.
                 var elementExists = new ElementExist
                 {
                     XPath = XPath,
