@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Security;
 using System.Windows.Forms;
 using BR.Core;
-using BR.Enums;
 using BR.Remote;
 using BR.Remote.Commands;
 using BR.Remote.Serialization;
@@ -284,7 +283,7 @@ namespace RemoteExecutor
             var response = CreateResponse<PingElementSelectorResponse>();
             // While the selector is still running, the response has IsCompleted false and no
             // settings.
-            if (_elementSelectorTask.IsCompletedSuccessfully)
+            if (_elementSelectorTask.Status == TaskStatus.RanToCompletion)
             {
                 response.XPathSettings = _elementSelectorTask.Result;
                 response.IsCompleted = true;
@@ -311,7 +310,6 @@ namespace RemoteExecutor
                 {
                     using var highlighter = new ElementHighlighter();
                     var visualProvider = provider ?? throw new ArgumentNullException(nameof(provider));
-                    var rectangle = SystemParameters.WorkArea;
 
                     EventHandler<IVisualElement> elementHighlighted = (s, e) =>
                     {

@@ -1,4 +1,3 @@
-using BR;
 using BR.Remote.IO;
 using System;
 using System.IO;
