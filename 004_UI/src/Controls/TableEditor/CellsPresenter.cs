@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using UI.Controls.TableEditor.Cells;
 using UI.Controls.TableEditor.Core;
 using UI.Controls.TableEditor.Core.Models;
+using UI.Controls.TableEditor.Core.Services;
 
 namespace UI.Controls.TableEditor;
 
@@ -60,6 +61,9 @@ internal sealed class CellsPresenter : Panel
         if (_table is null)
             return;
 
+        var columnStarts = StartOffsets(_table.Columns);
+        var rowStarts = StartOffsets(_table.Rows);
+
         foreach (Cell cell in Children)
         {
             var column = cell.CellModel!.ColumnModel;
@@ -69,10 +73,27 @@ internal sealed class CellsPresenter : Panel
             cell.Height = row.Height;
             cell.Arrange(new Rect(new Size(column.Width, row.Height)));
 
-            var x = column.IsDragging ? column.XOffset : _table.Columns.Where(c => c.Index < column.Index).Sum(c => c.Width);
-            var y = row.IsDragging ? row.YOffset : _table.Rows.Where(r => r.Index < row.Index).Sum(r => r.Height);
+            var x = column.IsDragging ? column.XOffset : columnStarts[column];
+            var y = row.IsDragging ? row.YOffset : rowStarts[row];
             cell.RepositionBehavior.MoveTo(x, y, isAnimated && !column.IsDragging && !row.IsDragging);
         }
+    }
+
+    /// <summary>
+    /// Where each column or row starts: the sizes of those before it in Index order, added up.
+    /// </summary>
+    private static Dictionary<IReorderable, double> StartOffsets(IEnumerable<IReorderable> items)
+    {
+        var starts = new Dictionary<IReorderable, double>();
+        var start = 0.0;
+
+        foreach (var item in items.OrderBy(i => i.Index))
+        {
+            starts[item] = start;
+            start += item.Size;
+        }
+
+        return starts;
     }
 
     private void AddCells(IEnumerable<CellModel> cells)
