@@ -54,9 +54,10 @@ internal sealed class CellsPresenter : Panel
 
     /// <summary>
     /// A cell of a dragged column or row follows its offset; every other cell goes to the place
-    /// that the widths and heights of the columns and rows before it add up to.
+    /// that the widths and heights of the columns and rows before it add up to. During a drag only
+    /// the dragged cells move, so that the others finish the move an order change started.
     /// </summary>
-    private void RepositionCells(bool isAnimated)
+    private void RepositionCells(bool isAnimated, bool isDraggedOnly = false)
     {
         if (_table is null)
             return;
@@ -68,6 +69,8 @@ internal sealed class CellsPresenter : Panel
         {
             var column = cell.CellModel!.ColumnModel;
             var row = cell.CellModel.RowModel;
+            if (isDraggedOnly && !column.IsDragging && !row.IsDragging)
+                continue;
 
             cell.Width = column.Width;
             cell.Height = row.Height;
@@ -139,8 +142,10 @@ internal sealed class CellsPresenter : Panel
                 AddColumnCells(e.ColumnModel);
                 break;
             case TableColumnAction.WidthResize:
-            case TableColumnAction.Drag:
                 RepositionCells(false);
+                break;
+            case TableColumnAction.Drag:
+                RepositionCells(false, isDraggedOnly: true);
                 break;
             case TableColumnAction.WidthResizeEnded:
                 InvalidateMeasure();
@@ -165,7 +170,7 @@ internal sealed class CellsPresenter : Panel
                 RemoveCells(c => c.RowModel == e.RowModel);
                 break;
             case TableRowAction.Drag:
-                RepositionCells(false);
+                RepositionCells(false, isDraggedOnly: true);
                 break;
             case TableRowAction.DragStarted:
                 BringToFrontDraggableCells();
