@@ -58,7 +58,16 @@ namespace RemoteExecutor.Channels
                 // domain and user.
                 var stream = WfServer.Current.OpenVirtualChannel(wfConnectionInfo.Id, "CTXPIX");
 
-                stream.Connect();
+                try
+                {
+                    stream.Connect();
+                }
+                catch
+                {
+                    // A channel that was opened but could not be connected is closed again.
+                    stream.Dispose();
+                    throw;
+                }
 
                 return Task.FromResult<Stream>(stream);
             }
