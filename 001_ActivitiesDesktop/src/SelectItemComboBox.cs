@@ -169,9 +169,9 @@ namespace Activities.Desktop
             // item had been picked.
             if (!result) throw new Exception(Properties.Resources.SelectItemComboBox_Message_NotSelected);
 
-            // Only option 0 disposes the element here. An element passed in through Element is
-            // never disposed by this step.
-            if (optionID is 0)
+            // Options 0 and 2 dispose the element that their search found. An element passed in
+            // through Element is never disposed by this step.
+            if (optionID is 0 or 2)
                 element.Dispose();
         }
 
