@@ -10,7 +10,7 @@ public class PopupCustomPlacementBehavior : Behavior<Popup> {
 
     public static readonly DependencyProperty PopupCustomPlacementProperty =
         DependencyProperty.Register(
-            nameof(PopupCustomPlacement), typeof(PopupCustomPlacement), typeof(RepositionBehavior),
+            nameof(PopupCustomPlacement), typeof(PopupCustomPlacement), typeof(PopupCustomPlacementBehavior),
             new(PopupCustomPlacement.BottomRight));
 
     public PopupCustomPlacement PopupCustomPlacement {
