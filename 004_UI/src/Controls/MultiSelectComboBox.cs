@@ -193,11 +193,20 @@ namespace UI.Controls
             object sender,
             NotifyCollectionChangedEventArgs e)
         {
+            // Updated on every change, including moves and changes made before the template is
+            // applied, so bindings on this flag follow the collection.
+            IsAnyItemSelected = SelectedItems.Any();
+
             if (_dropDownListBox == null)
                 return;
 
-            // Only Add and Remove are copied into the list box; a Reset such as Clear() leaves the
-            // list box selection as it was.
+            // Add and Remove are copied into the list box, and a Reset such as Clear() clears its
+            // selection.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _dropDownListBox.SelectedItems.Clear();
+            }
+
             if (e.Action == NotifyCollectionChangedAction.Add &&
                 e.NewItems != null)
             {
@@ -215,10 +224,6 @@ namespace UI.Controls
                     _dropDownListBox.SelectedItems.Remove(item);
                 }
             }
-
-            // Updated on every change, including moves, so bindings on this flag follow the
-            // collection.
-            IsAnyItemSelected = SelectedItems.Any();
         }
 
         private void HandleMultiSelectComboBoxMouseUp(
@@ -226,9 +231,17 @@ namespace UI.Controls
             MouseButtonEventArgs e)
         {
             // Any mouse-up on the control that the list box does not mark handled toggles the
-            // drop-down.
+            // drop-down; closing it releases the capture that opening took.
             IsDropDownOpen = !IsDropDownOpen;
-            AddClickOutsideOfControlHandler();
+
+            if (IsDropDownOpen)
+            {
+                AddClickOutsideOfControlHandler();
+            }
+            else
+            {
+                ReleaseMouseCapture();
+            }
         }
 
         private void AddClickOutsideOfControlHandler()
@@ -237,8 +250,10 @@ namespace UI.Controls
             // event for anything else.
             Mouse.Capture(this, CaptureMode.SubTree);
             // handledEventsToo is true, so outside clicks already handled elsewhere still close
-            // the drop-down. Each call adds the handler again, so it can run several times for one
-            // click.
+            // the drop-down. The handler is removed before it is added, so it runs once a click.
+            RemoveHandler(
+                Mouse.PreviewMouseDownOutsideCapturedElementEvent,
+                new MouseButtonEventHandler(HandleClickOutsideOfControl));
             AddHandler(
                 Mouse.PreviewMouseDownOutsideCapturedElementEvent,
                 new MouseButtonEventHandler(HandleClickOutsideOfControl),
