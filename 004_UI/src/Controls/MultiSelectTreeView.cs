@@ -53,6 +53,10 @@ namespace UI.Controls
                 CollectionChangedEventManager.AddHandler(newCollectionChanged,
                                                          treeView.NotifyCollectionChangedHandler);
             }
+
+            // The containers' flags are rebuilt from the new list, as for a Reset of it.
+            treeView.NotifyCollectionChangedHandler(treeView,
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override DependencyObject GetContainerForItemOverride()
@@ -203,7 +207,8 @@ namespace UI.Controls
 
                 else
                 {
-                    item.IsMultiSelected = middleIsSelected;
+                    // Hidden children of a collapsed item are cleared, not taken into the range.
+                    item.IsMultiSelected = middleIsSelected && item.IsVisible;
                 }
             }
         }
@@ -229,7 +234,9 @@ namespace UI.Controls
                     _anchorItem = treeViewItem;
                 }
             }
-            else if (SelectedItems?.Count == 0)
+            else if (SelectedItems == null
+                         ? !EnumerateItemsRecursively().Any(item => item.IsMultiSelected)
+                         : SelectedItems.Count == 0)
             {
                 _anchorItem = null;
             }
@@ -237,7 +244,7 @@ namespace UI.Controls
 
         public void SelectAll()
         {
-            foreach (var item in EnumerateItemsRecursively())
+            foreach (var item in EnumerateItemsRecursively().Where(item => item.IsVisible))
             {
                 item.IsMultiSelected = true;
             }
@@ -252,14 +259,14 @@ namespace UI.Controls
         }
 
         /// <summary>
-        /// Neighbour in flattened display order, or null past either end.
+        /// Visible neighbour in flattened display order, or null past either end.
         /// </summary>
         private T GetRelativeItem<T>(
             T item,
             int relativePosition)
             where T : ItemsControl
         {
-            T[] items = EnumerateItemsRecursively<T>(this).ToArray();
+            T[] items = EnumerateItemsRecursively<T>(this).Where(i => i.IsVisible).ToArray();
 
             int indexOfItem = Array.IndexOf(items, item);
 
@@ -286,8 +293,8 @@ namespace UI.Controls
             ItemsControl parentItem)
             where T : ItemsControl
         {
-            // Only realized containers are visited; collapsed children and virtualized rows with
-            // no container are skipped.
+            // Only realized containers are visited, the hidden children of a collapsed item among
+            // them; virtualized rows with no container are skipped.
             int index = 0;
 
             while (index < parentItem.Items.Count)
