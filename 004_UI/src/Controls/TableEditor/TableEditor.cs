@@ -155,9 +155,10 @@ public sealed class TableEditor : Control
         if (Source is not null)
         {
             // Each new Source adds the change handlers again, so after several loads each change
-            // is handled more than once. IsTableChanged is not cleared on load.
+            // is handled more than once. A freshly loaded table counts as unchanged.
             _tableModel?.ColumnsRowsService.InitFromDataTable(Source);
             SubscribeOnTableInnersChanged();
+            IsTableChanged = false;
         }
     }
 
