@@ -50,8 +50,12 @@ public sealed class ScrollBarSyncBehavior : Behavior<ScrollBar>  {
             return;
         }
 
-        // The old viewer's handler is not removed here, since ScrollViewer already holds the new
-        // value; only the current one is reset.
+        // ScrollViewer already holds the new value, so the old viewer's handler is removed through
+        // the old value.
+        if (e.OldValue is ScrollViewer oldScrollViewer) {
+            oldScrollViewer.ScrollChanged -= scrollBarSyncBehavior.ScrollViewer_ScrollChanged;
+        }
+
         scrollBarSyncBehavior.UnsubscribeFromEvents();
         scrollBarSyncBehavior.SubscribeToEvents();
         scrollBarSyncBehavior.UpdateBindings();
