@@ -36,7 +36,7 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
     public static readonly DependencyProperty AllowDragOnYAxisProperty = DependencyProperty.Register(nameof(AllowDragOnYAxis), typeof(bool), typeof(RepositionBehavior), new(false));
     public static readonly DependencyProperty IsDraggingProperty = DependencyProperty.Register(nameof(IsDragging), typeof(bool), typeof(RepositionBehavior), new(false));
     public static readonly DependencyProperty ElementForDraggingProperty = DependencyProperty.Register(nameof(ElementForDragging), typeof(FrameworkElement), typeof(RepositionBehavior), new(null, HandleElementForDraggingPropertyChanged));
-    public static readonly DependencyProperty AnimationKeySplineProperty = DependencyProperty.Register(nameof(AnimationKeySpline), typeof(KeySpline), typeof(RepositionBehavior), new(new KeySpline(0.25, 0.1, 0.25, 1)));
+    public static readonly DependencyProperty AnimationKeySplineProperty = DependencyProperty.Register(nameof(AnimationKeySpline), typeof(KeySpline), typeof(RepositionBehavior), new(new KeySpline(0.25, 0.1, 0.25, 1), HandleAnimationKeySplinePropertyChanged));
     public static readonly DependencyProperty AnimationKeyTimeProperty = DependencyProperty.Register(nameof(AnimationKeyTime), typeof(KeyTime), typeof(RepositionBehavior), new(KeyTime.FromTimeSpan(TimeSpan.FromMilliseconds(300)), HandleAnimationKeyTimePropertyChanged));
 
     public double XOffset {
@@ -131,7 +131,7 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
 
     protected override void OnDetaching() {
         base.OnDetaching();
-        DetachEventHandlersToElementForDragging();
+        DetachEventHandlersToElementForDragging(ElementForDragging);
         AssociatedObject.MouseMove -= AssociatedObject_MouseMove;
     }
     #endregion
@@ -221,23 +221,22 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
         }
     }
 
-    private void DetachEventHandlersToElementForDragging() {
-        if (ElementForDragging is not null) {
-            ElementForDragging.MouseLeftButtonDown -= ElementForDragging_MouseLeftButtonDown;
-            ElementForDragging.MouseLeftButtonUp -= ElementForDragging_MouseLeftButtonUp;
-            ElementForDragging.MouseEnter -= ElementForDragging_MouseEnter;
+    private void DetachEventHandlersToElementForDragging(FrameworkElement? elementForDragging) {
+        if (elementForDragging is not null) {
+            elementForDragging.MouseLeftButtonDown -= ElementForDragging_MouseLeftButtonDown;
+            elementForDragging.MouseLeftButtonUp -= ElementForDragging_MouseLeftButtonUp;
+            elementForDragging.MouseEnter -= ElementForDragging_MouseEnter;
         }
     }
     #endregion
 
     #region Event Handlers
     /// <summary>
-    /// Handlers move from the old element to the new one; the detach uses the current value, so the
-    /// previous element keeps its handlers.
+    /// Handlers move from the old element to the new one.
     /// </summary>
     private static void HandleElementForDraggingPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
         if (d is RepositionBehavior repositionBehavior) {
-            repositionBehavior.DetachEventHandlersToElementForDragging();
+            repositionBehavior.DetachEventHandlersToElementForDragging((FrameworkElement?)e.OldValue);
             repositionBehavior.AttachEventHandlersToElementForDragging();
         }
     }
@@ -245,9 +244,14 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
     private static void HandleAnimationKeyTimePropertyChanged(DependencyObject d,
         DependencyPropertyChangedEventArgs e) {
         if (d is RepositionBehavior repositionBehavior) {
-            // Only KeyTime is pushed to the key frame; later changes to AnimationKeySpline are not
-            // applied.
             repositionBehavior._keyFrame.KeyTime = (KeyTime)e.NewValue;
+        }
+    }
+
+    private static void HandleAnimationKeySplinePropertyChanged(DependencyObject d,
+        DependencyPropertyChangedEventArgs e) {
+        if (d is RepositionBehavior repositionBehavior) {
+            repositionBehavior._keyFrame.KeySpline = (KeySpline)e.NewValue;
         }
     }
 
