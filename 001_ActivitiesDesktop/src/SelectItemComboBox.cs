@@ -165,14 +165,14 @@ namespace Activities.Desktop
                 throw;
             }
 
+            // Options 0 and 2 dispose the element that their search found, whether or not the item
+            // was selected. An element passed in through Element is never disposed by this step.
+            if (optionID is 0 or 2)
+                element.Dispose();
+
             // A selection call that returns false is an error, so a run never continues as if the
             // item had been picked.
             if (!result) throw new Exception(Properties.Resources.SelectItemComboBox_Message_NotSelected);
-
-            // Options 0 and 2 dispose the element that their search found. An element passed in
-            // through Element is never disposed by this step.
-            if (optionID is 0 or 2)
-                element.Dispose();
         }
 
         /// <summary>
