@@ -43,7 +43,7 @@ namespace RemoteExecutor
         /// <summary>
         /// Each element found by a multi-element search is highlighted for two seconds.
         /// </summary>
-        private static readonly TimeSpan Duration_ms = TimeSpan.FromMilliseconds(2000);
+        private static readonly TimeSpan HighlightDuration = TimeSpan.FromMilliseconds(2000);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RequestProcessor"/> class.
@@ -52,8 +52,8 @@ namespace RemoteExecutor
         /// <param name="outgoingSetup">Used for serialization of outgoing setups.</param>
         internal RequestProcessor(IActivitySetup incomingSetup, IActivitySetup outgoingSetup, ILogger logger)
         {
-            _incomingSetup = incomingSetup as IActivitySetup ?? throw new ArgumentNullException(nameof(incomingSetup));
-            _outgoingSetup = outgoingSetup as IActivitySetup ?? throw new ArgumentNullException(nameof(outgoingSetup));
+            _incomingSetup = incomingSetup ?? throw new ArgumentNullException(nameof(incomingSetup));
+            _outgoingSetup = outgoingSetup ?? throw new ArgumentNullException(nameof(outgoingSetup));
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         }
 
@@ -196,17 +196,15 @@ namespace RemoteExecutor
             {
                 // A null element is not an error; the response then simply has no element and no
                 // exception.
-                var element= await provider.GetElementByXPathAsync(xpath).ConfigureAwait(true); ;
+                var element= await provider.GetElementByXPathAsync(xpath).ConfigureAwait(true);
                 if (element != null)
                 {
-                    var remoteElement = element.ToRemoteElement();
-                    elementByXPathResponse.Element = remoteElement;
-                   
+                    elementByXPathResponse.Element = element.ToRemoteElement();
                 }
             }
             catch (Exception ex)
             {
-                elementByXPathResponse.ExceptionInfo = new ExceptionInfo(ex); ;
+                elementByXPathResponse.ExceptionInfo = new ExceptionInfo(ex);
             }
             _logger.Info("end search element");
             return elementByXPathResponse;
@@ -250,17 +248,17 @@ namespace RemoteExecutor
 
                     // The highlight runs in the background and is not awaited, so the response
                     // returns without waiting the two seconds.
-                    var task =Task.Run(() =>
+                    _ = Task.Run(() =>
                     {
-                        try { element.Highlight(Duration_ms); }
-                        catch { /* don't woory if element is invalid we will see error later*/ }
+                        try { element.Highlight(HighlightDuration); }
+                        catch { /* don't worry if element is invalid we will see error later*/ }
                     });
                 }
 
             }
             catch (Exception ex)
             {
-                elementByXPathResponse.ExceptionInfo = new ExceptionInfo(ex); ;
+                elementByXPathResponse.ExceptionInfo = new ExceptionInfo(ex);
             }
             _logger.Info("end search elements");
             return elementByXPathResponse;

@@ -80,12 +80,8 @@ namespace RemoteExecutor.Channels
         {
             try
             {
-                var data = WfServer.Current.QuerySessionInformation(session.Id, wf_info);
-
                 // Null is swapped for a placeholder so the ToString calls above never get null.
-                data = data as string ?? data ?? "<null>";
-
-                return data;
+                return WfServer.Current.QuerySessionInformation(session.Id, wf_info) ?? "<null>";
             }
             catch
             {

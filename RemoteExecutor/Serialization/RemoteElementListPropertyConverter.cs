@@ -1,5 +1,4 @@
 using Activities.Desktop.Core;
-using Activities.Desktop.Core;
 using Desktop.Core;
 
 namespace RemoteExecutor.Serialization

@@ -29,8 +29,7 @@ namespace RemoteExecutor.Serialization
             // as they are.
             if (property.Value is RemoteElement remoteElement)
             {
-                var uielement = remoteElement.ToUiElement();
-                property.Value = uielement;
+                property.Value = remoteElement.ToUiElement();
             }
         }
     }

@@ -28,9 +28,7 @@ namespace RemoteExecutor.Serialization
             // Null values and elements that are already remote are left untouched.
             if (property.Value is UIElement uiElement && !(uiElement is RemoteElement))
             {
-                 
-                var remote = uiElement.ToRemoteElement();
-                property.Value = remote;
+                property.Value = uiElement.ToRemoteElement();
             }
         }
     }
