@@ -131,7 +131,7 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
 
     protected override void OnDetaching() {
         base.OnDetaching();
-        DetachEventHandlersToElementForDragging(ElementForDragging);
+        DetachEventHandlersFromElementForDragging(ElementForDragging);
         AssociatedObject.MouseMove -= AssociatedObject_MouseMove;
     }
     #endregion
@@ -221,7 +221,7 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
         }
     }
 
-    private void DetachEventHandlersToElementForDragging(FrameworkElement? elementForDragging) {
+    private void DetachEventHandlersFromElementForDragging(FrameworkElement? elementForDragging) {
         if (elementForDragging is not null) {
             elementForDragging.MouseLeftButtonDown -= ElementForDragging_MouseLeftButtonDown;
             elementForDragging.MouseLeftButtonUp -= ElementForDragging_MouseLeftButtonUp;
@@ -236,7 +236,7 @@ public sealed class RepositionBehavior : Behavior<FrameworkElement> {
     /// </summary>
     private static void HandleElementForDraggingPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
         if (d is RepositionBehavior repositionBehavior) {
-            repositionBehavior.DetachEventHandlersToElementForDragging((FrameworkElement?)e.OldValue);
+            repositionBehavior.DetachEventHandlersFromElementForDragging((FrameworkElement?)e.OldValue);
             repositionBehavior.AttachEventHandlersToElementForDragging();
         }
     }

@@ -15,7 +15,7 @@ internal sealed class CellsPresenter : Panel
 {
     private TableModel? _table;
     private int _arrangeChildCount;
-    private bool _isColumnTypeWasChangedBeforeArrange;
+    private bool _wasColumnTypeChangedBeforeArrange;
 
     protected override Size MeasureOverride(Size availableSize)
     {
@@ -31,9 +31,9 @@ internal sealed class CellsPresenter : Panel
     {
         // As with the headers, new cells and the cells of a retyped column jump straight to their
         // place; the others move animated.
-        RepositionCells(Children.Count <= _arrangeChildCount && !_isColumnTypeWasChangedBeforeArrange);
+        RepositionCells(Children.Count <= _arrangeChildCount && !_wasColumnTypeChangedBeforeArrange);
         _arrangeChildCount = Children.Count;
-        _isColumnTypeWasChangedBeforeArrange = false;
+        _wasColumnTypeChangedBeforeArrange = false;
 
         return finalSize;
     }
@@ -137,7 +137,7 @@ internal sealed class CellsPresenter : Panel
                 break;
             case TableColumnAction.TypeChanged:
                 // Another type needs cells of another kind.
-                _isColumnTypeWasChangedBeforeArrange = true;
+                _wasColumnTypeChangedBeforeArrange = true;
                 RemoveCells(c => c.ColumnModel == e.ColumnModel);
                 AddColumnCells(e.ColumnModel);
                 break;

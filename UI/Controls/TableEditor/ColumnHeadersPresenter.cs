@@ -15,7 +15,7 @@ internal sealed class ColumnHeadersPresenter : Panel
 {
     private TableModel? _table;
     private int _arrangeChildCount;
-    private bool _isColumnTypeWasChangedBeforeArrange;
+    private bool _wasColumnTypeChangedBeforeArrange;
 
     public ColumnHeadersPresenter()
     {
@@ -53,9 +53,9 @@ internal sealed class ColumnHeadersPresenter : Panel
     {
         // Moves are animated only when no header was added and no column type changed since the
         // last arrange; new or retyped headers jump straight to their place.
-        RepositionItems(Children.Count <= _arrangeChildCount && !_isColumnTypeWasChangedBeforeArrange);
+        RepositionItems(Children.Count <= _arrangeChildCount && !_wasColumnTypeChangedBeforeArrange);
         _arrangeChildCount = Children.Count;
-        _isColumnTypeWasChangedBeforeArrange = false;
+        _wasColumnTypeChangedBeforeArrange = false;
             
         return finalSize;
     }
@@ -207,7 +207,7 @@ internal sealed class ColumnHeadersPresenter : Panel
                 break;
             case TableColumnAction.TypeChanged:
                 // Keeps the next arrange from animating after a type change.
-                _isColumnTypeWasChangedBeforeArrange = true;
+                _wasColumnTypeChangedBeforeArrange = true;
                 InvalidateMeasure();
                 break;
             case TableColumnAction.Drag:

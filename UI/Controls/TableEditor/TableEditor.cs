@@ -65,7 +65,7 @@ public sealed class TableEditor : Control
     public bool IsTableChanged
     {
         get => (bool)GetValue(IsTableChangedProperty);
-        protected set => SetValue(IsTableChangedPropertyKey, value);
+        private set => SetValue(IsTableChangedPropertyKey, value);
     }
 
     public override void OnApplyTemplate()
